@@ -1,0 +1,19 @@
+using Quest.Toad.Loading;
+
+
+namespace Quest.Toad.Implementation
+{
+	public class ImplementationInit : IAssemblyInit
+	{
+		public InitSteps GetInitializationSteps
+		{
+			get
+			{
+				return new InitSteps(new IInitStep[]
+				{
+					new ToadPluginImplementation()
+				});
+			}
+		}
+	}
+}
