@@ -7,7 +7,6 @@ using Quest.Toad.Loading;
 using Quest.Toad.Map;
 using Quest.Toad.Notification;
 using Quest.Toad.SmartGrid;
-using Quest.Toad.SmartGridProviderModel;
 using Quest.Toad.Util;
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,7 @@ namespace Quest.Toad.Implementation.SmartGrid
 	using Quest.Toad.SmartGrid.Model;
 	using Quest.Toad.SmartGrid.Wizard;
 	using Quest.Toad.Util;
+	using Global = Quest.Toad.Util.Global;
 	public class Actions
 	{
 		public static void Wizard()
