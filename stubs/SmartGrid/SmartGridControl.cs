@@ -16,9 +16,9 @@ namespace Quest.Toad.SmartGrid.Wizard
 	public class SmartGridWizardForm : Form
 	{
 		private readonly TabControl pages = new TabControl { Dock = DockStyle.Fill };
-		private readonly ComboBox connections = new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
-		private readonly TextBox schema = new TextBox { Dock = DockStyle.Top };
-		private readonly TextBox query = new TextBox { Dock = DockStyle.Fill, Multiline = true };
+		private readonly ComboBox connections = new ComboBox { Name = "connections", Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
+		private readonly TextBox schema = new TextBox { Name = "schema", Dock = DockStyle.Top };
+		private readonly TextBox query = new TextBox { Name = "query", Dock = DockStyle.Fill, Multiline = true };
 
 		public SmartGridWizardForm(SmartGridModel model)
 		{
@@ -37,7 +37,7 @@ namespace Quest.Toad.SmartGrid.Wizard
 		private void ShowModel(SmartGridModel model)
 		{
 			SmartGridConnection connection = model?.Connections?.FirstOrDefault();
-			this.connections.SelectedItem = this.connections.Items.Cast<IToadConnection>().FirstOrDefault(item => item.Identifier == connection?.ConnectionIdentifier);
+			this.connections.SelectedItem = this.connections.Items.Cast<IToadConnection>().FirstOrDefault(item => connection == null || item.Identifier == connection.ConnectionIdentifier);
 			this.schema.Text = connection?.Schemas?.FirstOrDefault();
 			this.query.Text = model?.Queries?.FirstOrDefault()?.Versions?.LastOrDefault()?.Query;
 		}

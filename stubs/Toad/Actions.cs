@@ -109,7 +109,11 @@ namespace Quest.Toad.ActionManagement
 				{
 					entry.Item = new BarButtonItem { Hint = action.Name };
 					entry.Item.Item.Text = action.Name;
-					entry.Item.ItemClick += (sender, e) => action.Invoker.Invoke();
+					entry.Item.ItemClick += (sender, e) =>
+					{
+						action.Invoker.Invoke();
+						UpdateActions();
+					};
 				}
 				Entries.Add(entry);
 				bar.AddItem(entry.Item);

@@ -27,7 +27,7 @@ namespace Quest.Toad.Db
 	{
 		private readonly Version version;
 
-		public DatabaseVersion(string text) => this.version = new Version(Regex.Match(text, @"^\d+(\.\d+){1,3}").Value);
+		public DatabaseVersion(string text) => this.version = new Version(Regex.Match(text, @"^(?:5\.5\.5-)?(\d+(\.\d+){1,3})").Groups[1].Value);
 
 		public int Major => this.version.Major;
 		public int Minor => this.version.Minor;

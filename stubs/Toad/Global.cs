@@ -103,6 +103,7 @@ namespace Quest.Toad.Gui
 		public MainForm()
 		{
 			this.Text = Global.ApplicationTitle;
+			this.Size = new System.Drawing.Size(1000, 700);
 			this.Controls.Add(this.documents);
 			this.barManager = new BarManager(null) { Form = this, Images = Global.ImageList };
 			this.bar = new Bar(this.barManager);
