@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using Quest.Toad.ActionManagement;
 using Quest.Toad.Host;
 using Quest.Toad.Util;
 using Xunit;
@@ -50,8 +51,10 @@ namespace Quest.Toad.Tests
 			}
 		}
 
+		public static void Click(string action) => ActionsRenderer.Entries.Last(entry => entry.Action.Name == action).Item.PerformClick();
+
 		// Answers the next modal dialog as a user would: steps on it first, then the given result.
-		public static void Answer(DialogResult result, Action<Form> steps = null)
+		public static IDisposable Answer(DialogResult result, Action<Form> steps = null)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
 			timer.Tick += (sender, e) =>
@@ -65,6 +68,7 @@ namespace Quest.Toad.Tests
 				}
 			};
 			timer.Start();
+			return timer;
 		}
 	}
 }
