@@ -60,9 +60,9 @@ namespace Quest.Toad.Tests
 			timer.Tick += (sender, e) =>
 			{
 				Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
-				if (dialog != null)
+				if (dialog != null && timer.Enabled)
 				{
-					timer.Dispose();
+					timer.Stop();
 					steps?.Invoke(dialog);
 					dialog.DialogResult = result;
 				}

@@ -21,7 +21,7 @@ namespace Quest.Toad.Util
 
 		public void Register(Assembly assembly) => this.assemblies[assembly.GetName().Name] = assembly;
 
-		public Assembly GetAssembly(string shortName) => this.assemblies.TryGetValue(shortName, out Assembly assembly) ? assembly : null;
+		public Assembly GetAssembly(string shortName) => this.assemblies.TryGetValue(shortName, out Assembly assembly) ? assembly : AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(loaded => loaded.GetName().Name == shortName);
 	}
 
 	public class Settings
