@@ -11,7 +11,7 @@ namespace DevExpress.XtraBars
 	public enum BarDockStyle { Top }
 	public enum BarCanDockStyle { Top }
 	public enum BarItemPaintStyle { Standard }
-	public enum BarButtonStyle { Default, Check }
+	public enum BarButtonStyle { Check }
 
 	public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 
@@ -61,6 +61,7 @@ namespace DevExpress.XtraBars
 		public void AddItem(BarItem item)
 		{
 			item.Manager = item.Manager ?? this.manager;
+			// Shows the item's image now that it has the manager's images.
 			item.ImageIndex = item.ImageIndex;
 			this.Items.Add(item.Item);
 		}
@@ -129,7 +130,6 @@ namespace DevExpress.XtraBars
 
 		public BarButtonStyle ButtonStyle
 		{
-			get => ((ToolStripButton)this.Item).CheckOnClick ? BarButtonStyle.Check : BarButtonStyle.Default;
 			set => ((ToolStripButton)this.Item).CheckOnClick = value == BarButtonStyle.Check;
 		}
 	}
