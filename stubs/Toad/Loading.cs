@@ -11,7 +11,7 @@ using Quest.Toad.Util;
 
 namespace Quest.Toad.Loading
 {
-	public enum InitPriority { First, Normal, Last }
+	public enum InitPriority { First }
 
 	public interface IInitStep
 	{
