@@ -106,6 +106,10 @@ namespace Quest.Toad.Tests
 				MapValidation.Freeware = true;
 				Click(editor, 5);
 				Assert.Equal(string.Join(Environment.NewLine, "SELECT a, b", "FROM t", "WHERE b = 1"), editor.Text);
+				editor.Connection = null;
+				editor.Text = "select 1";
+				Click(editor, 5);
+				Assert.Equal("select 1", editor.Text);
 			});
 		}
 
@@ -206,11 +210,13 @@ namespace Quest.Toad.Tests
 
 			public override void BindToName(Type type, out string assemblyName, out string typeName)
 			{
-				assemblyName = type.Assembly.FullName.Replace("Quest", "Torritix");
+				assemblyName = this.Library ?? type.Assembly.FullName.Replace("Quest", "Torritix");
 				typeName = (type == typeof(SmartGridModel) && this.Lost) ? "Torritix.Toad.Lost" : type.FullName.Replace("Quest", "Torritix");
 			}
 
 			public bool Lost { get; set; }
+
+			public string Library { get; set; }
 		}
 
 		[Fact]
@@ -219,15 +225,18 @@ namespace Quest.Toad.Tests
 			Ui.Run(() =>
 			{
 				SmartGridModel model = new SmartGridModel { Queries = new[] { new SmartGridQuery { Versions = new[] { new SmartGridVersion { Query = "SELECT 1" } } } } };
-				foreach (bool lost in new[] { false, true })
+				string outside = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName, "Saved");
+				File.Copy(typeof(SmartGridModel).Assembly.Location, outside + ".dll");
+				foreach (OldNames binder in new[] { new OldNames(), new OldNames { Lost = true }, new OldNames { Library = outside } })
 				{
 					MemoryStream stream = new MemoryStream();
-					new BinaryFormatter { Binder = new OldNames { Lost = lost } }.Serialize(stream, model);
+					new BinaryFormatter { Binder = binder }.Serialize(stream, model);
 					BinaryFormatter formatter = new BinaryFormatter();
 					Toad.PrepareFormatter(formatter);
 					stream.Position = 0;
 					object read = formatter.Deserialize(stream);
-					Assert.Equal(lost ? "DummyObject" : "SELECT 1", lost ? read.GetType().Name : ((SmartGridModel)read).Queries[0].Versions[0].Query);
+					bool dummy = binder.Lost || binder.Library != null;
+					Assert.Equal(dummy ? "DummyObject" : "SELECT 1", dummy ? read.GetType().Name : ((SmartGridModel)read).Queries[0].Versions[0].Query);
 				}
 			});
 		}

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Quest.FastData;
@@ -184,6 +185,7 @@ namespace Quest.Toad.Tests
 				ActionBarLevel box = (ActionBarLevel)ActionsRenderer.Entries.Last(entry => entry.Action.Name == "SmartGrid.AutoRefreshInterval").Item;
 				Global.MainForm.ActiveDocument = first;
 				box.EditValue = 25m;
+				Assert.Equal("25", typeof(ActionBarLevel).GetProperty("Text", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
 				Global.MainForm.ActiveDocument = second;
 				Assert.Equal("30", box.EditValue);
 				Assert.Equal(25, first.AutoRefreshInterval);

@@ -78,7 +78,7 @@ namespace Quest.Toad.Implementation
 							shortName), ".dll"));
 				try
 				{
-					if (fileInfo.Exists)
+					if (fileInfo.Exists && SmartGridBinder.InApplicationDirectory(fileInfo))
 					{
 						assembly = Assembly.LoadFrom(fileInfo.FullName);
 					}
@@ -99,7 +99,7 @@ namespace Quest.Toad.Implementation
 				{
 					string fileName = Path.ChangeExtension(shortName, ".dll");
 					string[] dlls = Directory.GetFiles(Global.ApplicationDirectory, fileName, SearchOption.AllDirectories);
-					if (dlls.Length > 0)
+					if (dlls.Length > 0 && SmartGridBinder.InApplicationDirectory(new FileInfo(dlls[0])))
 					{
 						FileInfo fileInfo = new FileInfo(dlls[0]);
 						assembly = Assembly.LoadFrom(fileInfo.FullName);
@@ -144,6 +144,12 @@ namespace Quest.Toad.Implementation
 
 			// Return Dummy
 			return typeof(DummyObject);
+		}
+
+		private static bool InApplicationDirectory(FileInfo fileInfo)
+		{
+			string directory = Path.GetFullPath(Global.ApplicationDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			return fileInfo.FullName.StartsWith(directory, StringComparison.OrdinalIgnoreCase);
 		}
 
 		[Serializable]

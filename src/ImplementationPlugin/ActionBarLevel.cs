@@ -61,7 +61,7 @@ namespace Quest.Toad.Implementation
 				{
 					return null;
 				}
-				return (string)ActionBarLevel.Instance.EditValue;
+				return Convert.ToString(ActionBarLevel.Instance.EditValue);
 			}
 			set
 			{

@@ -278,8 +278,13 @@ namespace Quest.Toad.Implementation
 		}
 		private void formatterButtonManager_ItemClick(object sender, ItemClickEventArgs e)
 		{
+			Quest.Toad.Db.Connection connection = base.Connection as Quest.Toad.Db.Connection;
+			if (connection == null)
+			{
+				return;
+			}
 			base.Editor.SuspendPainting();
-			base.Editor.Document.ReplaceText(ActiproSoftware.SyntaxEditor.DocumentModificationType.FormatDocument, 0, base.Editor.Document.Length, SqlFormatter.FormatText((base.Connection as Quest.Toad.Db.Connection).Parser, base.Editor.Document.Text).TrimEnd(new char[0]));
+			base.Editor.Document.ReplaceText(ActiproSoftware.SyntaxEditor.DocumentModificationType.FormatDocument, 0, base.Editor.Document.Length, SqlFormatter.FormatText(connection.Parser, base.Editor.Document.Text).TrimEnd(new char[0]));
 			base.Editor.Caret.Offset = 0;
 			base.Editor.ResumePainting();
 		}
