@@ -34,17 +34,12 @@ namespace Quest.Toad.Implementation
 		{
 			get
 			{
-				IToadConnection result;
 				if (base.Connection == null)
 				{
-					result = null;
+					return null;
 				}
-				else
-				{
-					Quest.Toad.Grouping.Node node = ConnectionHierarchy.Instance.Find((ConnectMediator)base.Connection.ConnectOptions);
-					result = new ToadConnection(node, (Quest.Toad.Db.Connection)base.Connection);
-				}
-				return result;
+				Quest.Toad.Grouping.Node node = ConnectionHierarchy.Instance.Find((ConnectMediator)base.Connection.ConnectOptions);
+				return new ToadConnection(node, (Quest.Toad.Db.Connection)base.Connection);
 			}
 			set
 			{
@@ -109,7 +104,6 @@ namespace Quest.Toad.Implementation
 			this.barManager.Form = this;
 			this.barManager.Images = Global.ImageList;
 			this.bar = new Bar(this.barManager);
-			this.bar.DockStyle = BarDockStyle.Top;
 			this.bar.CanDockStyle = BarCanDockStyle.Top;
 			this.bar.DockStyle = BarDockStyle.Top;
 			this.bar.OptionsBar.AllowQuickCustomization = false;
@@ -120,31 +114,31 @@ namespace Quest.Toad.Implementation
 			this.scriptOpenButton = new BarButtonItem();
 			this.scriptOpenButton.ImageIndex = 5;
 			this.scriptOpenButton.PaintStyle = BarItemPaintStyle.Standard;
-			this.scriptOpenButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Load SQL file to editor", new object[0]);
+			this.scriptOpenButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Load SQL file to editor");
 			this.scriptOpenButton.ItemClick += new ItemClickEventHandler(this.scriptOpenButton_ItemClick);
 			this.scriptSaveButton = new BarButtonItem();
 			this.scriptSaveButton.ImageIndex = 6;
 			this.scriptSaveButton.PaintStyle = BarItemPaintStyle.Standard;
-			this.scriptSaveButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Save script to file", new object[0]);
+			this.scriptSaveButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Save script to file");
 			this.scriptSaveButton.ItemClick += new ItemClickEventHandler(this.scriptSaveButton_ItemClick);
 			this.scriptClipboardButton = new BarButtonItem();
 			this.scriptClipboardButton.ImageIndex = 1;
 			this.scriptClipboardButton.PaintStyle = BarItemPaintStyle.Standard;
-			this.scriptClipboardButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Copy script to clipboard", new object[0]);
+			this.scriptClipboardButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Copy script to clipboard");
 			this.scriptClipboardButton.ItemClick += new ItemClickEventHandler(this.scriptClipboardButton_ItemClick);
 			this.scriptToEditorButton = new BarButtonItem();
 			this.scriptToEditorButton.ImageIndex = 278;
 			this.scriptToEditorButton.PaintStyle = BarItemPaintStyle.Standard;
-			this.scriptToEditorButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Open script in editor", new object[0]);
+			this.scriptToEditorButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Open script in editor");
 			this.scriptToEditorButton.ItemClick += new ItemClickEventHandler(this.scriptToEditorButton_ItemClick);
 			this.scriptAppendEditorButton = new BarButtonItem();
 			this.scriptAppendEditorButton.ImageIndex = 453;
 			this.scriptAppendEditorButton.PaintStyle = BarItemPaintStyle.Standard;
-			this.scriptAppendEditorButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Append script to editor", new object[0]);
+			this.scriptAppendEditorButton.Hint = Global.GetString(typeof(ToadSqlEditor), "Append script to editor");
 			this.scriptAppendEditorButton.ItemClick += new ItemClickEventHandler(this.scriptAppendEditorButton_ItemClick);
 			this.formatterButton = ActionFormatCodeItem.CreateFormatCodeControl();
 			this.formatterButton.Tag = false;
-			this.formatterButton.ItemClick += new ItemClickEventHandler(this.formatterButtonManager_ItemClick);
+			this.formatterButton.ItemClick += new ItemClickEventHandler(this.formatterButton_ItemClick);
 			this.formatterButton.Enabled = !MapValidation.IsAppFreeware();
 			this.bar.AddItem(this.scriptOpenButton);
 			this.bar.AddItem(this.scriptSaveButton);
@@ -158,7 +152,7 @@ namespace Quest.Toad.Implementation
 		{
 			using (OpenFileDialog openFileDialog = new OpenFileDialog())
 			{
-				openFileDialog.Title = Global.GetString(typeof(ToadSqlEditor), "Select SQL File", new object[0]);
+				openFileDialog.Title = Global.GetString(typeof(ToadSqlEditor), "Select SQL File");
 				openFileDialog.Multiselect = false;
 				openFileDialog.DefaultExt = "sql";
 				openFileDialog.Filter = "SQL scripts (*.sql)|*.sql|txt files (*.txt)|*.txt|All files (*.*)|*.*";
@@ -182,15 +176,14 @@ namespace Quest.Toad.Implementation
 			{
 				using (SaveFileDialog saveFileDialog = new SaveFileDialog())
 				{
-					saveFileDialog.Title = Global.GetString(typeof(ToadSqlEditor), "Select SQL File", new object[0]);
+					saveFileDialog.Title = Global.GetString(typeof(ToadSqlEditor), "Select SQL File");
 					saveFileDialog.DefaultExt = "sql";
 					saveFileDialog.Filter = "SQL scripts (*.sql)|*.sql|txt files (*.txt)|*.txt|All files (*.*)|*.*";
 					if (base.FileName != null && base.FileName.Length > 0)
 					{
 						saveFileDialog.FileName = base.FileName;
 					}
-					DialogResult dialogResult = saveFileDialog.ShowDialog();
-					if (dialogResult == DialogResult.OK)
+					if (saveFileDialog.ShowDialog() == DialogResult.OK)
 					{
 						base.DoFileSaveAs(saveFileDialog.FileName);
 					}
@@ -207,30 +200,30 @@ namespace Quest.Toad.Implementation
 			if (!string.IsNullOrEmpty(text))
 			{
 				text = text.Replace("\r", string.Empty).Replace("\n", "\r\n");
-				Exception ex = null;
+				Exception firstException = null;
 				for (int i = 0; i < 3; i++)
 				{
 					try
 					{
 						Clipboard.SetDataObject(text, true);
 						ClipboardRing.ClipboardRing.AddClipboardText();
-						ConfirmationForm.Show(Confirmations.InformationClipboarded, ConfirmationButtons.OK, Global.ApplicationTitle, Global.GetString(typeof(ScriptEditorControl), "Script copied to clipboard", new object[0]));
-						ex = null;
+						ConfirmationForm.Show(Confirmations.InformationClipboarded, ConfirmationButtons.OK, Global.ApplicationTitle, Global.GetString(typeof(ScriptEditorControl), "Script copied to clipboard"));
+						firstException = null;
 					}
-					catch (Exception ex2)
+					catch (Exception exception)
 					{
-						if (ex == null)
+						if (firstException == null)
 						{
-							ex = ex2;
+							firstException = exception;
 						}
 						Application.DoEvents();
 						continue;
 					}
 					break;
 				}
-				if (ex != null)
+				if (firstException != null)
 				{
-					throw ex;
+					throw firstException;
 				}
 			}
 		}
@@ -276,7 +269,7 @@ namespace Quest.Toad.Implementation
 				}
 			}
 		}
-		private void formatterButtonManager_ItemClick(object sender, ItemClickEventArgs e)
+		private void formatterButton_ItemClick(object sender, ItemClickEventArgs e)
 		{
 			Quest.Toad.Db.Connection connection = base.Connection as Quest.Toad.Db.Connection;
 			if (connection == null)
@@ -284,7 +277,7 @@ namespace Quest.Toad.Implementation
 				return;
 			}
 			base.Editor.SuspendPainting();
-			base.Editor.Document.ReplaceText(ActiproSoftware.SyntaxEditor.DocumentModificationType.FormatDocument, 0, base.Editor.Document.Length, SqlFormatter.FormatText(connection.Parser, base.Editor.Document.Text).TrimEnd(new char[0]));
+			base.Editor.Document.ReplaceText(ActiproSoftware.SyntaxEditor.DocumentModificationType.FormatDocument, 0, base.Editor.Document.Length, SqlFormatter.FormatText(connection.Parser, base.Editor.Document.Text).TrimEnd());
 			base.Editor.Caret.Offset = 0;
 			base.Editor.ResumePainting();
 		}
