@@ -52,18 +52,15 @@ namespace Quest.Toad.Implementation
 					return null;
 				}
 				IToadConnection[] availableConnections = this.AvailableConnections;
-				IToadConnection result;
 				for (int index = 0; index < availableConnections.Length; index++)
 				{
 					IToadConnection toadConnection = availableConnections[index];
 					if (toadConnection.Identifier == Global.CurrentConnection.Name)
 					{
-						result = toadConnection;
-						return result;
+						return toadConnection;
 					}
 				}
-				result = null;
-				return result;
+				return null;
 			}
 			set
 			{
@@ -98,16 +95,11 @@ namespace Quest.Toad.Implementation
 		}
 		public override IDocumentControl CreateDocumentControl(Type type)
 		{
-			IDocumentControl result;
 			if (type == typeof(SmartGridControl))
 			{
-				result = new SmartGridDocument();
+				return new SmartGridDocument();
 			}
-			else
-			{
-				result = null;
-			}
-			return result;
+			return null;
 		}
 		public override IGridControl CreateGridViewControl()
 		{
@@ -176,7 +168,7 @@ namespace Quest.Toad.Implementation
 		{
 			get
 			{
-				return Global.GetString(typeof(ToadPluginImplementation), "Plugin implementation", new object[0]);
+				return Global.GetString(typeof(ToadPluginImplementation), "Plugin implementation");
 			}
 		}
 		public override void ShowHelpTopic(string topic)
