@@ -69,7 +69,7 @@ namespace Quest.Toad.Implementation
 				if (instance != null)
 				{
 					instance.EditValueChanged -= new EventHandler(instance.Edit_EditValueChanged);
-					ActionBarLevel.Instance.EditValue = value;
+					instance.EditValue = value;
 					instance.EditValueChanged += new EventHandler(instance.Edit_EditValueChanged);
 				}
 			}
@@ -91,8 +91,7 @@ namespace Quest.Toad.Implementation
 			SmartGridDocument smartGridDocument = Global.MainForm.ActiveDocument as SmartGridDocument;
 			if (smartGridDocument != null)
 			{
-				decimal num = (decimal)base.EditValue;
-				smartGridDocument.AutoRefreshInterval = Convert.ToInt32(num);
+				smartGridDocument.AutoRefreshInterval = Convert.ToInt32((decimal)base.EditValue);
 			}
 		}
 		void IFocusEventSink.CurrentControlChanged(object sender, EditControlEventArgs args)

@@ -87,7 +87,7 @@ namespace Quest.Toad.Implementation
 		}
 		public PluginGridControl()
 		{
-			((PopupMenuBase)base.PopupMenu).BeforePopup += new CancelEventHandler(this.PopupMenu_BeforePopup);
+			base.PopupMenu.BeforePopup += new CancelEventHandler(this.PopupMenu_BeforePopup);
 		}
 		private void PopupMenu_BeforePopup(object sender, CancelEventArgs e)
 		{

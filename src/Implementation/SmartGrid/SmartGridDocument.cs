@@ -21,7 +21,7 @@ namespace Quest.Toad.Implementation.SmartGrid
 			SmartGridControl control = new SmartGridControl();
 			control.InitializeDocument(this);
 			base.ClientControl = control;
-			base.ImageIndex = new int?(AssemblyExtension.ImageIndex(AssemblyExtension.Icons.SmartGrid));
+			base.ImageIndex = AssemblyExtension.ImageIndex(AssemblyExtension.Icons.SmartGrid);
 			this.Connection = null;
 			this.AutoRefreshInterval = 15;
 		}
@@ -35,10 +35,10 @@ namespace Quest.Toad.Implementation.SmartGrid
 		}
 		public void ToggleAutoRefreshUpdate(DevExpress.XtraBars.BarItem item)
 		{
-			DevExpress.XtraBars.BarItem barItem = item as DevExpress.XtraBars.BarButtonItem;
+			DevExpress.XtraBars.BarButtonItem barItem = item as DevExpress.XtraBars.BarButtonItem;
 			if (barItem != null)
 			{
-				((DevExpress.XtraBars.BarButtonItem)barItem).ButtonStyle = DevExpress.XtraBars.BarButtonStyle.Check;
+				barItem.ButtonStyle = DevExpress.XtraBars.BarButtonStyle.Check;
 				barItem.Enabled = true;
 				if (((SmartGridControl)base.ClientControl).autoRefreshEnable)
 				{
@@ -57,12 +57,7 @@ namespace Quest.Toad.Implementation.SmartGrid
 				{
 					Type actionType = actionByName.Invoker.ActionType;
 					MethodInfo method = actionType.GetMethod("SetupSmartGridScript");
-					MethodInfo methodInfo = method;
-					object[] parameters = new object[]
-					{
-						this.FileName
-					};
-					methodInfo.Invoke(null, parameters);
+					method.Invoke(null, new object[] { this.FileName });
 				}
 			}
 		}
